@@ -48,15 +48,14 @@ void MoveWindow(Window hwnd, int x, int y, int nWidth, int nHeight, int bRepaint
 }
 
 int SetWindowPos(Window hwnd, int hwndInsertAfter, int x, int y, int cX, int cy, int uFlags) {
-    Display *d = display();
     (void)uFlags;
     if (hwndInsertAfter == -1) {
+        Display *d = display();
         Atom above = XInternAtom(d, "_NET_WM_STATE_ABOVE", False);
         XChangeProperty(d, hwnd, XInternAtom(d, "_NET_WM_STATE", False), XA_ATOM, 32,
                         PropModeReplace, (unsigned char *)&above, 1);
         XRaiseWindow(d, hwnd);
     }
-    XMoveResizeWindow(d, hwnd, x, y, cX, cy);
-    XSync(d, False);
+    MoveWindow(hwnd, x, y, cX, cy, 1);
     return 1;
 }
