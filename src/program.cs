@@ -14,6 +14,7 @@ namespace app {
             Console.WriteLine("json path: " + jsonPath);
             var reader = new StreamReader(jsonPath);
             var jsonText = reader.ReadToEnd();
+            reader.Close();
             var config = JsonConvert.DeserializeObject<Config>(jsonText);
             var task = exec(config);
             task.Wait();
@@ -182,7 +183,7 @@ namespace app {
 
     class Win32Api {
         public const int SW_RESTORE = 9;
-        public const int HWND_TOPMOST = -1;
+        public static readonly IntPtr HWND_TOPMOST = new IntPtr(-1);
 
         /// <summary>
         /// 指定したウインドウの表示位置、大きさを変える
@@ -209,7 +210,7 @@ namespace app {
         [DllImport("User32.Dll")]
         public static extern bool SetWindowPos(
             IntPtr hwnd,
-            int hwndInsertAfter,
+            IntPtr hwndInsertAfter,
             int x,
             int y,
             int cX,

@@ -47,9 +47,9 @@ void MoveWindow(Window hwnd, int x, int y, int nWidth, int nHeight, int bRepaint
     XSync(d, False);
 }
 
-int SetWindowPos(Window hwnd, int hwndInsertAfter, int x, int y, int cX, int cy, int uFlags) {
+int SetWindowPos(Window hwnd, Window hwndInsertAfter, int x, int y, int cX, int cy, int uFlags) {
     (void)uFlags;
-    if (hwndInsertAfter == -1) {
+    if (hwndInsertAfter == (Window)-1) {
         Display *d = display();
         Atom above = XInternAtom(d, "_NET_WM_STATE_ABOVE", False);
         XChangeProperty(d, hwnd, XInternAtom(d, "_NET_WM_STATE", False), XA_ATOM, 32,
