@@ -16,8 +16,7 @@ namespace app {
             var jsonText = reader.ReadToEnd();
             reader.Close();
             var config = JsonConvert.DeserializeObject<Config>(jsonText);
-            var task = exec(config);
-            task.Wait();
+            exec(config).Wait();
             Console.WriteLine("exec end");
         }
 
@@ -37,23 +36,20 @@ namespace app {
                     continue;
                 }
                 var appUniqueParam = getAppUniqueParam(configApp, path);
-                var offsetX = ce.offsetX;
-                var offsetY = ce.offsetY;
                 // Position is base plus offset plus correction, e.g. x 100, offsetX 10, adjustX -8
                 // gives 102.
-                int x = ce.x + offsetX + appUniqueParam.x;
-                int y = ce.y + offsetY + appUniqueParam.y;
+                int x = ce.x + ce.offsetX + appUniqueParam.x;
+                int y = ce.y + ce.offsetY + appUniqueParam.y;
                 // A width or height of 0 in the config means unset, so 800 by 600 is used, then
                 // the per-program correction is added: w 0 with adjustW 16 gives 816.
                 int w = ((ce.w != 0) ? ce.w : 800) + appUniqueParam.w;
                 int h = ((ce.h != 0) ? ce.h : 600) + appUniqueParam.h;
-                var z = ce.z;
                 // A wait of 0 counts as unset, so 0 ms can never be configured; the defaults are
                 // 1500 and 500 ms.
                 int waitMove = (ce.waitMove != 0) ? ce.waitMove : 1500;
                 int waitNext = (ce.waitNext != 0) ? ce.waitNext : 500;
                 Console.WriteLine(i + ": " + path + " " + arg);
-                await startAndResize(path, arg, waitMove, x, y, w, h, z, waitNext);
+                await startAndResize(path, arg, waitMove, x, y, w, h, ce.z, waitNext);
             }
         }
 
@@ -86,7 +82,6 @@ namespace app {
 
         static async Task startAndResize(string path, string arg, int waitMove, int x, int y, int w, int h, string z, int waitNext) {
             var process = Process.Start(path, arg);
-            var processName = process.ProcessName;
             // Blocks until the new process first waits for input; this still may come before its
             // main window is shown, hence the extra delay below.
             process.WaitForInputIdle();
