@@ -208,7 +208,7 @@ namespace app {
             IntPtr hwndInsertAfter,
             int x,
             int y,
-            int cX,
+            int cx,
             int cy,
             int uFlags
         );

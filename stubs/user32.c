@@ -47,7 +47,7 @@ void MoveWindow(Window hwnd, int x, int y, int nWidth, int nHeight, int bRepaint
     XSync(d, False);
 }
 
-int SetWindowPos(Window hwnd, Window hwndInsertAfter, int x, int y, int cX, int cy, int uFlags) {
+int SetWindowPos(Window hwnd, Window hwndInsertAfter, int x, int y, int cx, int cy, int uFlags) {
     (void)uFlags;
     if (hwndInsertAfter == (Window)-1) {
         Display *d = display();
@@ -56,6 +56,6 @@ int SetWindowPos(Window hwnd, Window hwndInsertAfter, int x, int y, int cX, int 
                         PropModeReplace, (unsigned char *)&above, 1);
         XRaiseWindow(d, hwnd);
     }
-    MoveWindow(hwnd, x, y, cX, cy, 1);
+    MoveWindow(hwnd, x, y, cx, cy, 1);
     return 1;
 }
